@@ -44,10 +44,9 @@ namespace AASync.AASyncRunner {
         private void config_SynchronizationFinished(Object sender, SynchronizationFinishedEventArgs e) {
             SyncConfig config = (SyncConfig)sender;
             if (config == null) return;
-            // Only Hours, Minutes and Seconds are printed, so days are dropped: a 26-hour run is
-            // logged as 2h:0m:0s.
+            // The whole hours are printed, days included: a 26-hour run is logged as 26h:0m:0s.
             TimeSpan execTime = DateTime.Now.Subtract(config.LastSyncTime);
-            WriteLogMessage("AASyncRunner: config " + config.SyncConfigName + " [" + config.PairKey + "] has completed at " + DateTime.Now.ToString() + " Duration: " + execTime.Hours + "h:" + execTime.Minutes + "m:" + execTime.Seconds + "s");
+            WriteLogMessage("AASyncRunner: config " + config.SyncConfigName + " [" + config.PairKey + "] has completed at " + DateTime.Now.ToString() + " Duration: " + (int)execTime.TotalHours + "h:" + execTime.Minutes + "m:" + execTime.Seconds + "s");
             hasCompleted = true;
         }
 
