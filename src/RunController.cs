@@ -10,7 +10,7 @@ namespace AASync.AASyncRunner {
         /// Static, and set only by the finish handler.
         /// </summary>
         private static bool hasCompleted = false;
-        private string syncRunnnerLogPath;
+        private string syncRunnerLogPath;
         #endregion
         public void RunSync(string aPairKey) {
             if (!checkLicense()) return;
@@ -53,16 +53,16 @@ namespace AASync.AASyncRunner {
         public void WriteLogMessage(string aMessage) {
             StreamWriter runnerLog = null;
             try {
-                if (syncRunnnerLogPath == null) {
-                    syncRunnnerLogPath = AASyncGlobal.GetLogPath() + "AASyncRunner.log";
+                if (syncRunnerLogPath == null) {
+                    syncRunnerLogPath = AASyncGlobal.GetLogPath() + "AASyncRunner.log";
                 }
                 // The file is opened in append mode and closed for every message. Errors go to the
                 // console and are never rethrown.
-                runnerLog = new StreamWriter(new FileStream(syncRunnnerLogPath, FileMode.Append));
+                runnerLog = new StreamWriter(new FileStream(syncRunnerLogPath, FileMode.Append));
                 runnerLog.WriteLine(aMessage);
                 runnerLog.Flush();
             } catch (Exception ex) {
-                Console.WriteLine("AASyncRunner WriteLogMessage to " + syncRunnnerLogPath + "failed, error: " + ex.Message);
+                Console.WriteLine("AASyncRunner WriteLogMessage to " + syncRunnerLogPath + "failed, error: " + ex.Message);
             } finally {
                 if (runnerLog != null) {
                     runnerLog.Close();
